@@ -16,9 +16,7 @@ namespace WinNote.Tests
         {
             if (File.Exists(Constants.UserDbPath))
                 File.Delete(Constants.UserDbPath);
-            DBManager db = new DBManager();
-            db.Init();
-            return db;
+            return Reopen();
         }
 
         private static DBManager Reopen()
