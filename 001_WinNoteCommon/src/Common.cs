@@ -46,7 +46,7 @@ namespace WinNote.Common
         public static void SerializeToFile(object obj, string fileName)
         {
             BinaryFormatter formatter = new BinaryFormatter();
-            using (FileStream sr = new FileStream(fileName, FileMode.OpenOrCreate))
+            using (FileStream sr = new FileStream(fileName, FileMode.Create))
             {
                 formatter.Serialize(sr, obj);
             }

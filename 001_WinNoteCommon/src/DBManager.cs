@@ -167,7 +167,7 @@ namespace WinNote.Common
                 if (_currNote.Text == "" || _currNote.Text.ToLower() == sEmptyWndText.ToLower())
                 {
                     // remove unused empty rows
-                    _storeDS.tblNote.RejectChanges(); return;
+                    _currNote.RejectChanges(); return;
                 }
             }
             if (_adapterNote.Update(_currNote.Category_ID,
