@@ -17,8 +17,7 @@ namespace WinNote.Common
         public static DBManager DBMan;
         public static string ConvertColorToStr(Color color)
         {
-            string sNum = color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
-            return sNum;
+            return color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
         }
         public static int ConvertColorBGRToInt(Color color)
         {

@@ -231,9 +231,9 @@ namespace WinNote.Common
             FillTblImage();
             return (_storeDS.tblImage.Rows[_storeDS.tblImage.Rows.Count-1] as storeDataSet.tblImageRow).ID;
         }
-        public bool DeleteImage(int Note_ID)
+        public bool DeleteImage(int id)
         {
-            return _adapterImg.Delete(Note_ID) == 1;
+            return _adapterImg.Delete(id) == 1;
         }
 
         public bool SelectGlobalItem(string id)
